@@ -3,7 +3,7 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 
-using Ionic.Utils.Zip;
+using Ionic.Zip;
 
 namespace AZipWrapper
 {
@@ -63,7 +63,7 @@ namespace AZipWrapper
                 foreach (ZipEntry zipEntry in zip)
                     checkEntryPath(dstDirectory, zipEntry.FileName);
 
-                zip.ExtractAll(dstDirectory, true);
+                zip.ExtractAll(dstDirectory, ExtractExistingFileAction.OverwriteSilently);
             }
         }
 
@@ -116,7 +116,7 @@ namespace AZipWrapper
                 // overwritten.
                 using( Stream zipstream = new FileStream( targetFileNameInFileSystem, FileMode.CreateNew, FileAccess.Write ) )
                 {
-                    zip.Extract( targetFileNameInArchive, zipstream );
+                    zip[ targetFileNameInArchive ].Extract( zipstream );
                 }
             }
         }
