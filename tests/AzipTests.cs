@@ -61,6 +61,25 @@ namespace azip.Tests
         }
 
         [Fact]
+        public void PackKeepsSubfoldersAndUnpacksToTheSameTree()
+        {
+            string[] files = { "a.txt", "sub/b.txt", "sub/deep/c.txt", "other/b.txt" };
+            foreach (string file in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName("src/" + file));
+                File.WriteAllText("src/" + file, file);
+            }
+
+            string before = Directory.GetCurrentDirectory();
+            Run("out.zip", "src");
+            Assert.Equal(before, Directory.GetCurrentDirectory());
+            Run("-d", "out.zip", "dst");
+
+            foreach (string file in files)
+                Assert.Equal(file, File.ReadAllText("dst/" + file));
+        }
+
+        [Fact]
         public void ListPrintsEachEntryThenTheCount()
         {
             MakeZip("t.zip", "sub/", "", "sub/b.txt", "B", "a.txt", "A");

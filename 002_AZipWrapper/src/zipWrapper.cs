@@ -30,7 +30,10 @@ namespace AZipWrapper
             {
                 // Entries are added by names relative to srcDirectory, which only resolve while it
                 // is the current directory; the finally block restores the caller's directory even
-                // if saving throws.
+                // if saving throws. Both paths are made full first, so relative ones keep meaning
+                // what they meant to the caller.
+                zipFileName = Path.GetFullPath(zipFileName);
+                srcDirectory = Path.GetFullPath(srcDirectory);
                 Directory.SetCurrentDirectory(srcDirectory);
                 using (ZipFile zip = new ZipFile(zipFileName))
                 {
@@ -38,9 +41,9 @@ namespace AZipWrapper
                         zip.AddFile(Path.GetFileName(file));
 
                     // Only top-level files and directories are listed here; AddDirectory brings in
-                    // each subfolder's contents.
+                    // each subfolder's contents under the subfolder's own name.
                     foreach (string dir in Directory.GetDirectories(srcDirectory))
-                        zip.AddDirectory(Path.GetFileName(dir));
+                        zip.AddDirectory(Path.GetFileName(dir), Path.GetFileName(dir));
 
                     zip.Save();
                 }
